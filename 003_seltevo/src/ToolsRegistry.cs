@@ -237,7 +237,7 @@ namespace seltevo
             {
                 case RegistryValue.REG_NONE:
                 case RegistryValue.REG_BINARY:
-                    return dataBuffer;
+                    return dataBuffer[..dataLength];
 
                 case RegistryValue.REG_DWORD:
                     // Assembled by hand in little-endian order, so the result does not depend on
