@@ -162,13 +162,13 @@ namespace AgentControlLibrary
 
             double color;
             if ((6.0 * t3) < 1)
-                color = t2 + (t1 - t2) * 6.0 * t3;
+                color = t1 + (t2 - t1) * 6.0 * t3;
             else if ((2.0 * t3) < 1)
-                color = t1;
-            else if ((3.0 * t3) < 2)
-                color = t2 + (t1 - t2) * ((2.0 / 3.0) - t3) * 6.0;
-            else
                 color = t2;
+            else if ((3.0 * t3) < 2)
+                color = t1 + (t2 - t1) * ((2.0 / 3.0) - t3) * 6.0;
+            else
+                color = t1;
 
             return color;
         }

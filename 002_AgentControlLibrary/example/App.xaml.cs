@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace AgentControlLibrary.Example
+{
+    public partial class App : Application
+    {
+    }
+}
