@@ -902,7 +902,7 @@ namespace ZenleTix
             if (iconHandle == IntPtr.Zero)
                 return null;
 
-            return Icon.FromHandle(iconHandle);
+            return System.Drawing.Icon.FromHandle(iconHandle);
         }
 
         public static ImageSource ToImageSource(Icon icon)

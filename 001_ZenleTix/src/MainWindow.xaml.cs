@@ -824,7 +824,7 @@ namespace ZenleTix
                                     break;
 
                                 case "CONTROLLING_TECH_TOOLTIP": // No I18N
-                                    Resources["ControlPointerTooltip"] = val;
+                                    Application.Current.Resources["ControlPointerTooltip"] = val;
                                     break;
 
                                 case "SENDFILES": // No I18N
@@ -864,19 +864,19 @@ namespace ZenleTix
                                     break;
 
                                 case "ENDSESSION_TECHINFO_TEXT": // No I18N
-                                    Resources["EndsessionTechInfoText"] = val;
+                                    Application.Current.Resources["EndsessionTechInfoText"] = val;
                                     break;
 
                                 case "SET_PROXY_TEXT": // No I18N
-                                    Resources["SetProxyText"] = val;
+                                    Application.Current.Resources["SetProxyText"] = val;
                                     break;
 
                                 case "LEARN_DOC_CONNECTION_FAILURE_TEXT": // No I18N
-                                    Resources["LearnDocForConnectionFailureText"] = val;
+                                    Application.Current.Resources["LearnDocForConnectionFailureText"] = val;
                                     break;
 
                                 case "CONNECTION_FAILURE_TOPIC": // No I18N
-                                    Resources["ConnectionFailureTopic"] = val;
+                                    Application.Current.Resources["ConnectionFailureTopic"] = val;
                                     break;
 
 
@@ -1154,7 +1154,7 @@ namespace ZenleTix
             // Above 2 * 1024 * 1024 = 2,097,152 bytes the log is emptied before logging starts.
             if (logFile.Exists && logFile.Length > 2 * 1024 * 1024)
             {
-                logFile.Open(FileMode.Truncate);
+                logFile.Open(FileMode.Truncate).Dispose();
             }
             Logger.LogToConsole = false;
             Logger.Start(logFile);
