@@ -275,13 +275,18 @@ int RegQueryValueEx(HKEY key, const uint16_t *value_name, uint32_t *reserved, ui
 }
 
 /* Collects the subkey names of a key, sorted; the caller frees them with free_names. */
-static char **list_subkeys(const char *path, int *count)
+static int list_subkeys(HKEY key, char ***subkeys, int *count)
 {
-    DIR *dir = opendir(path);
+    char hive_path[4096];
+    const char *path = key_path(key, hive_path, sizeof hive_path);
     char **names = NULL;
+    *subkeys = NULL;
     *count = 0;
+    if (path == NULL)
+        return ERROR_INVALID_HANDLE;
+    DIR *dir = opendir(path);
     if (dir == NULL)
-        return NULL;
+        return ERROR_SUCCESS;
     struct dirent *entry;
     while ((entry = readdir(dir)) != NULL)
     {
@@ -306,7 +311,8 @@ static char **list_subkeys(const char *path, int *count)
             names[j - 1] = swap;
         }
     }
-    return names;
+    *subkeys = names;
+    return ERROR_SUCCESS;
 }
 
 static void free_names(char **names, int count)
@@ -327,12 +333,11 @@ int RegQueryInfoKey(HKEY key, uint16_t *class_name, uint32_t *class_length, uint
     (void)max_value_length;
     (void)security_descriptor;
     (void)last_write_time;
-    char hive_path[4096];
-    const char *path = key_path(key, hive_path, sizeof hive_path);
-    if (path == NULL)
-        return ERROR_INVALID_HANDLE;
     int count;
-    char **names = list_subkeys(path, &count);
+    char **names;
+    int result = list_subkeys(key, &names, &count);
+    if (result != ERROR_SUCCESS)
+        return result;
     uint32_t longest = 0;
     for (int i = 0; i < count; i++)
     {
@@ -361,13 +366,12 @@ int RegEnumKeyEx(HKEY key, int index, uint16_t *name, uint32_t *name_length, uin
     (void)class_name;
     (void)class_length;
     (void)last_write_time;
-    char hive_path[4096];
-    const char *path = key_path(key, hive_path, sizeof hive_path);
-    if (path == NULL)
-        return ERROR_INVALID_HANDLE;
     int count;
-    char **names = list_subkeys(path, &count);
-    int result = ERROR_NO_MORE_ITEMS;
+    char **names;
+    int result = list_subkeys(key, &names, &count);
+    if (result != ERROR_SUCCESS)
+        return result;
+    result = ERROR_NO_MORE_ITEMS;
     if (index >= 0 && index < count)
     {
         uint32_t length = (uint32_t)utf8_to_utf16(names[index], NULL);
