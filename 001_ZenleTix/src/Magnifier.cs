@@ -109,12 +109,14 @@ namespace agent_ui
         }
 
         /// <summary>
-        /// False when the window is larger than the primary screen.
+        /// False when the window is larger than the primary screen. The window is measured by its
+        /// DWM extended frame bounds, without the invisible resize border, so a maximized window
+        /// fits.
         /// </summary>
         public bool IsValidSharingApplication(IntPtr hWnd)
         {
-            NativeStructures.RECT rect = new NativeStructures.RECT();
-            NativeMethods.GetWindowRect(hWnd, ref rect);
+            NativeStructures.RECT rect;
+            NativeMethods.DwmGetWindowAttribute(hWnd, (int)NativeStructures.DWMWINDOWATTRIBUTE.ExtendedFrameBounds, out rect, Marshal.SizeOf(typeof(NativeStructures.RECT)));
             return rect.right - rect.left <= primaryScreen.right - primaryScreen.left
                 && rect.bottom - rect.top <= primaryScreen.bottom - primaryScreen.top;
         }
