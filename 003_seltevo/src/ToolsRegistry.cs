@@ -273,12 +273,13 @@ namespace seltevo
                         .GetString(dataBuffer, 0, dataLength)
                         .Replace("\0", string.Empty);
 
-                // Unlike REG_SZ, the terminating NUL is kept in the string handed to
+                // The terminating NUL is dropped before the string is handed to
                 // ExpandEnvironmentVariables.
                 case RegistryValue.REG_EXPAND_SZ:
                     return Environment.ExpandEnvironmentVariables(
                         Encoding.Unicode
-                        .GetString(dataBuffer, 0, dataLength));
+                        .GetString(dataBuffer, 0, dataLength)
+                        .TrimEnd('\0'));
 
                 case RegistryValue.REG_MULTI_SZ:
                     List<string> list = new List<string>();
@@ -363,6 +364,8 @@ namespace seltevo
             // 1 for it.
             int retSubKeys = Marshal.ReadInt32(numSubKeys);
             int maxSubKeyLength = Marshal.ReadInt32(maxSubKeyLen);
+            Marshal.FreeHGlobal(numSubKeys);
+            Marshal.FreeHGlobal(maxSubKeyLen);
 
             // Enumeration runs lazily; subkeys added or removed during iteration can shift the
             // indexes or make a later index fail with an exception.
@@ -381,10 +384,6 @@ namespace seltevo
 
                 yield return subKeyName.ToString();
             }
-
-            // These blocks are freed only when the enumeration runs to its end.
-            Marshal.FreeHGlobal(numSubKeys);
-            Marshal.FreeHGlobal(maxSubKeyLen);
         }
 
         public object? GetValue(string valueName)

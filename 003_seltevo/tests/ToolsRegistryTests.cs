@@ -36,7 +36,7 @@ namespace seltevo.Tests
             using ToolsRegistryKey key = ToolsRegistry.LocalMachine.OpenSubKey(@"SOFTWARE\Types");
 
             Assert.Equal("plain", key.GetValue("Sz"));
-            Assert.Equal("dir expanded\0", key.GetValue("Expand"));
+            Assert.Equal("dir expanded", (string?)key.GetValue("Expand"));
             Assert.Equal(new[] { "one", "two" }, key.GetValue("Multi"));
             Assert.Equal(0x12345678, key.GetValue("Dword"));
             Assert.Equal(0x12345678, key.GetValue("Big"));
