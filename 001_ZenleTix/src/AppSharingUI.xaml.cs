@@ -392,13 +392,14 @@ namespace ZenleTix
                 return;
             }
             double currWindowDpi = getScreenDpi();
-            // Moving onto a monitor with a ratio above 1 scales the size up by that ratio. Coming
-            // back to a ratio of 1 divides by the previous ratio. -1 means no ratio has been
-            // measured yet, so no division is done.
+            // Moving onto a monitor with a ratio above 1 scales the size up by that ratio, after
+            // undoing a previous ratio above 1. Coming back to a ratio of 1 divides by the
+            // previous ratio. -1 means no ratio has been measured yet, so no division is done.
             if (currWindowDpi > 1 && preUIWindowDpi != currWindowDpi)
             {
-                Width *= currWindowDpi;
-                Height *= currWindowDpi;
+                double previousRatio = preUIWindowDpi > 1 ? preUIWindowDpi : 1;
+                Width *= currWindowDpi / previousRatio;
+                Height *= currWindowDpi / previousRatio;
                 DpiChangeForHighWindow();
             }
             else if (currWindowDpi == 1 && preUIWindowDpi != currWindowDpi && preUIWindowDpi != -1)
@@ -501,8 +502,7 @@ namespace ZenleTix
             }
             monitorPRect.Sort(delegate (NativeStructures.RECT x, NativeStructures.RECT y)
             {
-                if (x.left < y.left) return 1;
-                else return 0;
+                return x.left.CompareTo(y.left);
             });
         }
         /// <summary>
@@ -588,7 +588,7 @@ namespace ZenleTix
 
                         // Thumbnails are a third of the display size, e.g. 1920x1080 becomes
                         // 640x360.
-                        Bitmap newBitmap = new Bitmap(bitmap, new System.Drawing.Size((bitmap.Width / 3), (bitmap.Height / 3)));
+                        using Bitmap newBitmap = new Bitmap(bitmap, new System.Drawing.Size((bitmap.Width / 3), (bitmap.Height / 3)));
                         MyImageClass objCaptured = new MyImageClass(index, "", BitmapToImageSource(newBitmap), IntPtr.Zero);
                         // Keyed by X position so the thumbnails list left to right. Two displays
                         // with the same X keep only the last one.
@@ -909,7 +909,8 @@ namespace ZenleTix
         {
             // GetHbitmap creates a GDI bitmap the caller must free. CreateBitmapSourceFromHBitmap
             // copies the pixels, so deleting it afterwards leaves the image intact.
-            IntPtr ptr = icon.ToBitmap().GetHbitmap();
+            using Bitmap bitmap = icon.ToBitmap();
+            IntPtr ptr = bitmap.GetHbitmap();
 
             ImageSource is2 = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
                 ptr,
@@ -1024,7 +1025,7 @@ namespace ZenleTix
             if (cmbCustomer.SelectedItem != null && (cmbCustomer.SelectedItem.ToString() != "All Applications"))
             {
                 string value = cmbCustomer.SelectedItem.ToString();
-                if (_thread != null)
+                if (consumerThread != null || producerThread != null)
                 {
                     StopThread();
                     Thread.Sleep(50);
@@ -1071,7 +1072,7 @@ namespace ZenleTix
             }
             else if (cmbCustomer.Text == "All Applications")
             {
-                if (_thread != null)
+                if (consumerThread != null || producerThread != null)
                 {
                     StopThread();
                     Thread.Sleep(50);
@@ -1091,17 +1092,19 @@ namespace ZenleTix
         private void consumer()
         {
             MyImageClass objCapturedImage;
+            // The run's own stop event, so a later run's fresh event cannot restart this one.
+            ManualResetEvent stopEvent = _stopEvent;
             // Each dequeued image is paired with the next entry of applicationItems in enumeration
             // order. This matches only while the producer enqueues exactly one image per entry,
             // walking the same dictionary in the same order.
             foreach (var entry in applicationItems)
             {
                 // Polls every 10 ms until the producer has queued an image or a stop is signalled.
-                while (!(imageQueue.Any()) && !_stopEvent.WaitOne(0))
+                while (!(imageQueue.Any()) && !stopEvent.WaitOne(0))
                 {
                     Thread.Sleep(10);
                 }
-                if (_stopEvent.WaitOne(0))
+                if (stopEvent.WaitOne(0))
                 {
                     return;
                 }
@@ -1121,7 +1124,7 @@ namespace ZenleTix
                                     // A stop can be signalled while this call waits for the
                                     // dispatcher. Checking again here keeps a stale item out of a
                                     // list that has just been cleared.
-                                    if (_stopEvent.WaitOne(0))
+                                    if (stopEvent.WaitOne(0))
                                     {
                                         return;
                                     }
@@ -1133,7 +1136,7 @@ namespace ZenleTix
                             }
                             ));
                 }
-                if (_stopEvent.WaitOne(0))
+                if (stopEvent.WaitOne(0))
                 {
                     return;
                 }
@@ -1143,11 +1146,12 @@ namespace ZenleTix
         private void producer()
         {
             MyImageClass objCapturedImage;
+            ManualResetEvent stopEvent = _stopEvent;
             var v = Environment.OSVersion.Version;
             log.Info("vs.Major : " + v.Major.ToString() +" vs.Minor : " + v.Minor.ToString() + " Size : " + IntPtr.Size.ToString());
             foreach (var entry in applicationItems)
             {
-                if (_stopEvent.WaitOne(0))
+                if (stopEvent.WaitOne(0))
                 {
                     return;
                 }
@@ -1168,17 +1172,18 @@ namespace ZenleTix
                             objCapturedImage.Image = ToImageSource(GetAppIcon(entry.Key));
                         }
                     }
-                    // Freezing lets the image cross from this thread to the dispatcher. The
-                    // _buffer lock guards the queue shared with consumer.
-                    lock (_buffer)
-                    {
-                        objCapturedImage.Image.Freeze();
-                        imageQueue.Enqueue(objCapturedImage.Image);
-                    }
                 }
-                if (_stopEvent.WaitOne(0))
+                if (stopEvent.WaitOne(0))
                 {
                     return;
+                }
+                // Cached images are queued too, so consumer gets one image per entry. Freezing
+                // lets the image cross from this thread to the dispatcher. The _buffer lock guards
+                // the queue shared with consumer.
+                lock (_buffer)
+                {
+                    objCapturedImage.Image.Freeze();
+                    imageQueue.Enqueue(objCapturedImage.Image);
                 }
             }
         }
@@ -1229,9 +1234,11 @@ namespace ZenleTix
                     }
                     else
                     {
-                        // If IsValidSharingApplication passes but this check fails, the button
-                        // keeps whatever state it had before.
-                        if (mag.IsCheckValidWindow(WndRect[hWndToShare]))
+                        // If IsValidSharingApplication passes but this check fails, or no rect was
+                        // recorded for the root window, the button keeps whatever state it had
+                        // before.
+                        NativeStructures.RECT rect;
+                        if (WndRect.TryGetValue(hWndToShare, out rect) && mag.IsCheckValidWindow(rect))
                         {
                             Nofity.Content = "Note* : The application should stay in foreground to be able to be shared.";
                             SendBtn.Style = (Style)(this.FindResource("RoundSend"));

@@ -95,6 +95,7 @@ namespace ZenleTix
         Logger log;
 
         Mutex _myAppMutex = null;
+        Mutex _myExitDlgMutex = null;
         bool bOneAppmutexIsAquired = false;
 
         string SessionKey = null;
@@ -703,7 +704,7 @@ namespace ZenleTix
             {
                 bool initiallyOwned = true;
                 bool createdFlag;
-                _myAppMutex = new Mutex(initiallyOwned, myAppMutexKey, out createdFlag);
+                _myExitDlgMutex = new Mutex(initiallyOwned, myAppMutexKey, out createdFlag);
                 if (createdFlag)
                     return true;
             }
@@ -1258,7 +1259,16 @@ namespace ZenleTix
                         // Up to 5 waits of 5000 ms, about 25 seconds in all.
                         while (intRetryCount-- > 0)
                         {
-                            bool ownFlag = _myAppMutex.WaitOne(5000);
+                            bool ownFlag;
+                            try
+                            {
+                                ownFlag = _myAppMutex.WaitOne(5000);
+                            }
+                            catch (AbandonedMutexException)
+                            {
+                                // An earlier UI died holding it; the wait still made it ours.
+                                ownFlag = true;
+                            }
                             if (!ownFlag)
                             {
                                 log.Info("Another process owns the oneAppMutex");
@@ -1558,9 +1568,9 @@ namespace ZenleTix
                 IntPtr sharingWindow = appSharing.SharingWindowHandle();
                 monitorSharing.SetApplicationWindow(sharingWindow);
 
-                // Only a newly chosen application window re-targets the overlay. Any other result
-                // resets preWindow to zero.
-                if (details_arr.Length > 1 && details_arr[0] == "SHARE_APPLICATION" && sharingWindow != preWindow)
+                // A chosen application window re-targets the overlay, or rebuilds it on the same
+                // window. Any other result resets preWindow to zero.
+                if (details_arr.Length > 1 && details_arr[0] == "SHARE_APPLICATION")
                 {
                     preWindow = sharingWindow;
                     if (sharingWindow != IntPtr.Zero)
@@ -1876,7 +1886,7 @@ namespace ZenleTix
                 IntPtr sharingWindow = appSharing.SharingWindowHandle();
                 monitorSharing.SetApplicationWindow(sharingWindow);
 
-                if (details_arr.Length > 1 && details_arr[0] == "SHARE_APPLICATION" && sharingWindow != preWindow)
+                if (details_arr.Length > 1 && details_arr[0] == "SHARE_APPLICATION")
                 {
                     preWindow = sharingWindow;
                     if (sharingWindow != IntPtr.Zero)
