@@ -123,7 +123,6 @@ namespace ZenleTix
             SessionKey = sessionKey;
             bApplicationSharing = ApplicationSharingTab;
             log = logobj;
-            System.Diagnostics.Process[] Processes = System.Diagnostics.Process.GetProcesses();
             this.Closing += new CancelEventHandler(Window_Closing);
             this.LocationChanged += new EventHandler(this.Window_LocationChanged);
             this.SizeChanged += new SizeChangedEventHandler(window_SizeChanged);
@@ -215,9 +214,6 @@ namespace ZenleTix
                     return true;
                 }
 
-                NativeStructures.RECT rcClient = new NativeStructures.RECT();
-                NativeMethods.GetClientRect(hWnd, ref rcClient);
-
                 bool isCloak;
                 NativeMethods.DwmGetWindowAttribute(hWnd, NativeStructures.DWMWINDOWATTRIBUTE.Cloaked, out isCloak, System.Runtime.InteropServices.Marshal.SizeOf(typeof(bool)));
                 if (isCloak)
@@ -230,17 +226,9 @@ namespace ZenleTix
                     return true;
                 }
 
-                string title = NativeMethods.GetWindowText(hWnd);
-
                 if (!NativeMethods.IsIconic(hWnd))
                 {
-                    NativeStructures.RECT rcWind = new NativeStructures.RECT();
-                    NativeStructures.RECT rcClient1 = new NativeStructures.RECT();
-
-                    NativeMethods.GetWindowRect(hWnd, ref rcWind);
-                    NativeMethods.GetClientRect(hWnd, ref rcClient1);
-
-                    rcWind = GetWindowRectangle(hWnd);
+                    NativeStructures.RECT rcWind = GetWindowRectangle(hWnd);
                     int width = rcWind.right - rcWind.left;
 
                     if (maxWidth < width)
@@ -346,7 +334,6 @@ namespace ZenleTix
         }
         private void DpiChangeForLowWindow()
         {
-            var width = this.Width;
             DataTemplate template = (DataTemplate)(this.FindResource("MyImagesItemTemplateLow"));
             DataTemplate template2 = (DataTemplate)(this.FindResource("MyImagesItemTemplateMedium"));
             LBox.ItemTemplate = template2;
@@ -355,9 +342,6 @@ namespace ZenleTix
         }
         private void DpiChangeForMediumWindow()
         {
-
-            double base1 = (this.Width - 131.0) / 261.0;
-            double base2 = (this.Width - 131.0) / 241.0;
             DataTemplate template = (DataTemplate)(this.FindResource("MyImagesItemTemplate"));
             DataTemplate template2 = (DataTemplate)(this.FindResource("MyImagesItemTemplateMedium"));
             LBox.ItemTemplate = template2;
@@ -568,7 +552,7 @@ namespace ZenleTix
                 if (NativeMethods.EnumDisplayDevices(null, devc, ref d, 0) == 0) break;
 
                 NativeStructures.DEVMODE mode = new NativeStructures.DEVMODE();
-                if (NativeMethods.EnumDisplaySettings(d.DeviceName, -1, ref mode))
+                if (NativeMethods.EnumDisplaySettings(d.DeviceName, NativeStructures.ENUM_CURRENT_SETTINGS, ref mode))
                 {
                     minX = Math.Min(minX, mode.dmPositionX);
                     minY = Math.Min(minY, mode.dmPositionY);
@@ -662,11 +646,7 @@ namespace ZenleTix
                  string title = NativeMethods.GetWindowText(hWnd);
                  if (!NativeMethods.IsIconic(hWnd))
                  {
-                     NativeStructures.RECT rcWind = new NativeStructures.RECT();
-                     NativeStructures.RECT rcClient1 = new NativeStructures.RECT();
-                     NativeMethods.GetWindowRect(hWnd, ref rcWind);
-                     NativeMethods.GetClientRect(hWnd, ref rcClient1);
-                     rcWind = GetWindowRectangle(hWnd);
+                     NativeStructures.RECT rcWind = GetWindowRectangle(hWnd);
                      int windowsIndex = GetWindowRectIndex(rcWind);
                      // Clamps the frame to its monitor, e.g. a left edge of -8 on a monitor
                      // starting at 0 becomes 0.
@@ -731,11 +711,11 @@ namespace ZenleTix
              };
             NativeMethods.EnumWindows(ewp, IntPtr.Zero);
             log.Info("Application Image Caputure Completed");
-            FilterViewModel test = new FilterViewModel();
+            FilterViewModel filterViewModel = new FilterViewModel();
 
-            test.AddApplicationName(productNames);
+            filterViewModel.AddApplicationName(productNames);
 
-            this.DataContext = test;
+            this.DataContext = filterViewModel;
             ObservableCollection<string> lstApp = new ObservableCollection<string>();
             foreach (string app in productNames)
             {
@@ -912,7 +892,7 @@ namespace ZenleTix
             using Bitmap bitmap = icon.ToBitmap();
             IntPtr ptr = bitmap.GetHbitmap();
 
-            ImageSource is2 = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+            ImageSource imageSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
                 ptr,
                 IntPtr.Zero,
                 Int32Rect.Empty,
@@ -923,7 +903,7 @@ namespace ZenleTix
                 throw new Win32Exception();
             }
 
-            return is2;
+            return imageSource;
         }
         /// <summary>
         /// A 64-bit process has IntPtr.Size 8 and needs the pointer-sized entry point.
@@ -1275,7 +1255,7 @@ namespace ZenleTix
             {
                 // AsEnumerable returns the list itself, so DataSource shows later additions to
                 // productNames.
-                DataSource = (IEnumerable<string>)appNames.AsEnumerable<string>();
+                DataSource = appNames.AsEnumerable();
             }
         }
     }

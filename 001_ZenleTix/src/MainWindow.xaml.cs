@@ -106,7 +106,7 @@ namespace ZenleTix
         AnnotatorWindow annotatorObj = null;
         bool ApplicationTab = false;
         string currMonitorInfo = null;
-        nint preWindow = IntPtr.Zero;
+        IntPtr preWindow = IntPtr.Zero;
 
         int user_token = 0;
         NotifyConnectionFailure connectionFailureObj = new NotifyConnectionFailure();
@@ -234,12 +234,12 @@ namespace ZenleTix
                                                 else if (firstKey == "APPLICATION_FOUCS_LOST")
                                                 {
                                                     //prevent from dialog showing when window lost its focus to our window
-                                                    nint ourUiHandle = new WindowInteropHelper(this).Handle;
+                                                    IntPtr ourUiHandle = new WindowInteropHelper(this).Handle;
                                                     // Climbs GetParent to the top-most ancestor of the
                                                     // foreground window. A child window or popup owned
                                                     // by this window therefore counts as this window and
                                                     // raises no prompt.
-                                                    nint ForeGroundWindow = NativeMethods.GetForegroundWindow();
+                                                    IntPtr ForeGroundWindow = NativeMethods.GetForegroundWindow();
                                                     IntPtr ourParentWindow = ForeGroundWindow;
                                                     while (ForeGroundWindow != IntPtr.Zero)
                                                     {
@@ -394,7 +394,7 @@ namespace ZenleTix
 
                                                     string[] s_msg = msg.Split('\n');
                                                     preWindow = new IntPtr(Convert.ToInt32(s_msg[1]));
-                                                    nint ourWinHandle = new WindowInteropHelper(this).Handle;
+                                                    IntPtr ourWinHandle = new WindowInteropHelper(this).Handle;
                                                     AppSharingUI appSharing = new AppSharingUI(log, ourWinHandle, ApplicationTab, currMonitorInfo, SessionKey, preWindow);
                                                     if (appSharing.ShowDialog() == true)
                                                     {
@@ -403,7 +403,7 @@ namespace ZenleTix
                                                             string[] details_arr = appSharing.GetWindowDetails().Split('\n');
                                                             if (details_arr.Length > 1 && details_arr[0] == "SHARE_APPLICATION")
                                                             {
-                                                                nint sharingWindow = appSharing.SharingWindowHandle();
+                                                                IntPtr sharingWindow = appSharing.SharingWindowHandle();
                                                                 monitorSharing.SetApplicationWindow(sharingWindow);
 
                                                                 // The annotation overlay is made only for a real
@@ -642,7 +642,7 @@ namespace ZenleTix
                     // opens only when the dialog asked for application sharing.
                     if (joinObj.CheckForApplicationSharing() || firstKey == "JOIN_DEMO_MODE_DLG")
                     {
-                        nint ourUiHandle = new WindowInteropHelper(this).Handle;
+                        IntPtr ourUiHandle = new WindowInteropHelper(this).Handle;
 
                         AppSharingUI appSharing;
                         // No previous window here (IntPtr.Zero), unlike the pickers opened later.
@@ -654,7 +654,7 @@ namespace ZenleTix
                                 string[] details_arr = appSharing.GetWindowDetails().Split('\n');
                                 if (details_arr.Length > 1 && details_arr[0] == "SHARE_APPLICATION")
                                 {
-                                    nint sharingWindow = appSharing.SharingWindowHandle();
+                                    IntPtr sharingWindow = appSharing.SharingWindowHandle();
                                     monitorSharing.SetApplicationWindow(sharingWindow);
 
                                     if (sharingWindow != IntPtr.Zero && appSharing.IsValidTransparentWindow())
@@ -956,11 +956,11 @@ namespace ZenleTix
         private void SendInit()
         {
 
-            nint ourUiHandle = new WindowInteropHelper(this).Handle;
+            IntPtr ourUiHandle = new WindowInteropHelper(this).Handle;
             log.Info("Sending init with UI handle");
             // The handle is zero until the window's HWND exists, so nothing is sent then. READY or
             // "SEND ME INIT" ask again later.
-            if (((IntPtr)ourUiHandle).ToInt32() > 0)
+            if (ourUiHandle.ToInt32() > 0)
             {
                 // Example: "AGENTUI 1 0 INIT UI Window created! Handle:1234 FloaterWidth:24\0",
                 // with the handle in decimal.
@@ -1235,8 +1235,6 @@ namespace ZenleTix
 
                 Process[] id_agent = Process.GetProcessesByName("agent");
                 Process[] id_zmagent = Process.GetProcessesByName("zmagent");
-                int CountAgent = id_agent.Count();
-                int CountZMagent = id_zmagent.Count();
                 Process[] id_agent_ui = Process.GetProcessesByName("agent_ui");
                 log.WriteLine("Agent processes: " + id_agent.Count() + "," + id_zmagent.Count() + ", UI processes: " + id_agent_ui.Count());
                 #region app_mutex
@@ -1522,12 +1520,10 @@ namespace ZenleTix
 
         void PauseSharing_PauseClicked(object sender, RoutedEventArgs e)
         {
-            // 0 is UIInteraction; pausing sends "AGENTUI 0 3 1\0".
-            int msgType = 0;
-            int featureType = (int)Feature.ScreenShare;
+            // Pausing sends "AGENTUI 0 3 1\0".
             int isPaused = pauseSharing.IsPaused ? 1 : 0;
 
-            SendToAgent(FormatMessage((MessageType)msgType, (Feature)featureType, isPaused.ToString()));
+            SendToAgent(FormatMessage(MessageType.UIInteraction, Feature.ScreenShare, isPaused.ToString()));
 
             if (pauseSharing.IsPaused)
             {
@@ -1557,7 +1553,7 @@ namespace ZenleTix
                 annotatorObj.StopWindowEvents();
             }
 
-            nint ourWinHandle = new WindowInteropHelper(this).Handle;
+            IntPtr ourWinHandle = new WindowInteropHelper(this).Handle;
             AppSharingUI appSharing = new AppSharingUI(log, ourWinHandle, ApplicationTab, currMonitorInfo, SessionKey, preWindow);
             if (appSharing.ShowDialog() == true)
             {
@@ -1875,7 +1871,7 @@ namespace ZenleTix
                 annotatorObj.StopWindowEvents();
             }
 
-            nint ourWinHandle = new WindowInteropHelper(this).Handle;
+            IntPtr ourWinHandle = new WindowInteropHelper(this).Handle;
             AppSharingUI appSharing = new AppSharingUI(log, ourWinHandle, ApplicationTab, currMonitorInfo, SessionKey, preWindow);
             // Same steps as MonitorSharing_ButtonClicked.
             if (appSharing.ShowDialog() == true)
@@ -2247,8 +2243,7 @@ namespace ZenleTix
         {
             if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
-                string[] MethodParam = (string[])e.Data.GetData(DataFormats.FileDrop);
-                InitiateFileTransfer(MethodParam);
+                InitiateFileTransfer((string[])e.Data.GetData(DataFormats.FileDrop));
             }
         }
 
